@@ -1,8 +1,6 @@
 using EnsinoBasico;
-using EnsinoBasico.Helpers;
 using Gizmox.WebGUI.Common;
 using Gizmox.WebGUI.Forms;
-using InovarDal;
 using InovarMais.Core.Shared;
 using System;
 using System.Collections.Generic;

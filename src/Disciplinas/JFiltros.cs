@@ -1,11 +1,10 @@
-using LorroTix;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace EstatisticaFaltas.Disciplinas
 {
-    public partial class JFiltros : MilaLia.Core.Web.FormBase
+    public partial class JFiltros : InovarMais.Core.Web.FormBase
     {
         private List<EstatisticaDisciplinaVM.Ano> lAnosEscolhidos { get; set; }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using EnsinoBasico;
 using Gizmox.WebGUI.Forms;
 using InovarMais.Core.Shared;
-using i9.ExcelManager;
 
 namespace EstatisticaFaltas.Docentes
 {

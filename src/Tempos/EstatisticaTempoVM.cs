@@ -3,7 +3,7 @@ using InovarMais.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Info = DataService.Info;
+using Info = EstatisticaFaltas.DataService.Info;
 
 namespace EstatisticaFaltas.Tempos
 {

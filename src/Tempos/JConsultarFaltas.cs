@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using Info = DataService.Info;
+using Info = EstatisticaFaltas.DataService.Info;
 
 namespace EstatisticaFaltas.Tempos
 {
