@@ -136,13 +136,13 @@ namespace Gizmox.WebGUI.Forms
 
         public new event EventHandler<DataGridViewCellEventArgs> CellValueChanged;
 
-        protected override void OnCurrentCellDirtyStateChanged(EventArgs e)
+        protected override void OnCellContentClick(SWF.DataGridViewCellEventArgs e)
         {
-            base.OnCurrentCellDirtyStateChanged(e);
+            base.OnCellContentClick(e);
             // As in the web framework, a tick is sent at once, not when the cell is left.
-            if (IsCurrentCellDirty && CurrentCell is SWF.DataGridViewCheckBoxCell)
+            if (CurrentCell is SWF.DataGridViewCheckBoxCell)
             {
-                CommitEdit(SWF.DataGridViewDataErrorContexts.Commit);
+                EndEdit();
             }
         }
 

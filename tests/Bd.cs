@@ -34,6 +34,17 @@ tomixiccor.m_estatutoalunomedidascorrectivas, tomixiccor.m_estatutoalunosumarior
             Exec(BdItem.mSqlConnection, "insert into d_nomeanoescolar values (@p0, @p1) on conflict do nothing", ano, nome);
         }
 
+        /// <summary>
+        /// A recovery of an absence line of the vocational database: a recovery test, or with
+        /// medida a corrective measure, with its justified and unjustified counts.
+        /// </summary>
+        public static void Recupera(int id, int linha, int rj, int ri, bool medida = false)
+        {
+            var tabela = medida ? "m_estatutoalunomedidascorrectivas" : "m_estatutoalunoprovasrecuperacao";
+            Exec(BdItem.TomixICCOR, "insert into " + tabela + " values (@p0, @p1, @p2)", id, rj, ri);
+            Exec(BdItem.TomixICCOR, "insert into m_estatutoalunosumariorecupera values (@p0, @p1, @p2)", linha, medida ? 0 : id, medida ? id : 0);
+        }
+
         public static void Docente(int id, string nome)
         {
             Exec(BdItem.mSqlConnection, "insert into d_professor values (@p0, @p1) on conflict do nothing", id, nome);
@@ -77,7 +88,7 @@ tomixiccor.m_estatutoalunomedidascorrectivas, tomixiccor.m_estatutoalunosumarior
             if (docente == 0) return;
             Exec(BdItem.Common, "insert into p_professorsumario values (@p0, @p1, @p2, @p3) on conflict do nothing", id, turno, dia, inicio);
             Exec(BdItem.Common, "insert into p_professorpresentesumario values (@p0, @p0, @p1)", id, docente);
-            Exec(BdItem.Common, "insert into m_ofertaprofessor values (@p0, @p1)", turno, docente);
+            Exec(BdItem.Common, "insert into m_ofertaprofessor select @p0, @p1 except select * from m_ofertaprofessor", turno, docente);
         }
 
         /// <summary>
@@ -87,12 +98,12 @@ tomixiccor.m_estatutoalunomedidascorrectivas, tomixiccor.m_estatutoalunosumarior
             int tipo, DateTime dia, int docente, string modulo = "M1", string inicio = "10:00", string fim = "10:50")
         {
             var (linha, turno) = Matricula(BdItem.TomixICCOR, ano, turma, nomeTurma, disciplina, nomeDisciplina, aluno, nomeAluno);
-            Exec(BdItem.TomixICCOR, "insert into c_modulocurricular values (@p0, @p1, @p2) on conflict do nothing", id, modulo, "Módulo " + modulo);
+            Exec(BdItem.TomixICCOR, "insert into c_modulocurricular values (@p0, @p1, @p2)", id, modulo, "Módulo " + modulo);
             Exec(BdItem.TomixICCOR, "insert into m_distribuicaomodulo values (@p0, @p0)", id);
             Exec(BdItem.TomixICCOR, "insert into p_professorsumario values (@p0, @p1, @p0)", id, docente);
             Exec(BdItem.TomixICCOR, "insert into m_linhamatriculafalta values (@p0, @p1, @p2)", id, linha, dia);
             Exec(BdItem.TomixICCOR, "insert into m_tempotipofalta values (@p0, @p1, @p2, @p3, @p0)", id, tipo, inicio, fim);
-            Exec(BdItem.TomixICCOR, "insert into m_professorturno values (@p0, @p1)", turno, docente);
+            Exec(BdItem.TomixICCOR, "insert into m_professorturno select @p0, @p1 except select * from m_professorturno", turno, docente);
         }
     }
 }
