@@ -492,15 +492,15 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                     var exist = resp.Valores.FirstOrDefault(x => x.SerieName == graph.SerieName);
                     if (exist != null)
                     {
-                        // Only the per-type values are added. Total keeps the first source's
-                        // count, so the final sort and top-5 cut rank merged groups by
-                        // main-database totals alone.
+                        // The per-type values and the Total are added, so the final sort and
+                        // top-5 cut rank merged groups by both databases' counts.
                         if (tiposFalta.Contains(Info.TipoFalta.FI)) exist.DicValues["FI"] += graph.DicValues["FI"];
                         if (tiposFalta.Contains(Info.TipoFalta.FJ)) exist.DicValues["FJ"] += graph.DicValues["FJ"];
                         if (tiposFalta.Contains(Info.TipoFalta.FP)) exist.DicValues["FP"] += graph.DicValues["FP"];
                         if (tiposFalta.Contains(Info.TipoFalta.FD)) exist.DicValues["FD"] += graph.DicValues["FD"];
                         if (tiposFalta.Contains(Info.TipoFalta.FM)) exist.DicValues["FM"] += graph.DicValues["FM"];
                         if (tiposFalta.Contains(Info.TipoFalta.TPC)) exist.DicValues["TPC"] += graph.DicValues["TPC"];
+                        exist.Total += graph.Total;
                     }
                     else //novo
                     {
@@ -781,6 +781,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                         if (tiposFalta.Contains(Info.TipoFalta.FD)) exist.DicValues["FD"] += graph.DicValues["FD"];
                         if (tiposFalta.Contains(Info.TipoFalta.FM)) exist.DicValues["FM"] += graph.DicValues["FM"];
                         if (tiposFalta.Contains(Info.TipoFalta.TPC)) exist.DicValues["TPC"] += graph.DicValues["TPC"];
+                        exist.Total += graph.Total;
                     }
                     else //novo
                     {
@@ -969,6 +970,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                         if (tiposFalta.Contains(Info.TipoFalta.FD)) exist.DicValues["FD"] += graph.DicValues["FD"];
                         if (tiposFalta.Contains(Info.TipoFalta.FM)) exist.DicValues["FM"] += graph.DicValues["FM"];
                         if (tiposFalta.Contains(Info.TipoFalta.TPC)) exist.DicValues["TPC"] += graph.DicValues["TPC"];
+                        exist.Total += graph.Total;
                     }
                     else //novo
                     {
@@ -1152,6 +1154,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                         if (tiposFalta.Contains(Info.TipoFalta.FD)) exist.DicValues["FD"] += graph.DicValues["FD"];
                         if (tiposFalta.Contains(Info.TipoFalta.FM)) exist.DicValues["FM"] += graph.DicValues["FM"];
                         if (tiposFalta.Contains(Info.TipoFalta.TPC)) exist.DicValues["TPC"] += graph.DicValues["TPC"];
+                        exist.Total += graph.Total;
                     }
                     else //novo
                     {
@@ -1346,6 +1349,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                         if (tiposFalta.Contains(Info.TipoFalta.FD)) exist.DicValues["FD"] += graph.DicValues["FD"];
                         if (tiposFalta.Contains(Info.TipoFalta.FM)) exist.DicValues["FM"] += graph.DicValues["FM"];
                         if (tiposFalta.Contains(Info.TipoFalta.TPC)) exist.DicValues["TPC"] += graph.DicValues["TPC"];
+                        exist.Total += graph.Total;
                     }
                     else //novo
                     {
@@ -1539,6 +1543,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                         if (tiposFalta.Contains(Info.TipoFalta.FD)) exist.DicValues["FD"] += graph.DicValues["FD"];
                         if (tiposFalta.Contains(Info.TipoFalta.FM)) exist.DicValues["FM"] += graph.DicValues["FM"];
                         if (tiposFalta.Contains(Info.TipoFalta.TPC)) exist.DicValues["TPC"] += graph.DicValues["TPC"];
+                        exist.Total += graph.Total;
                     }
                     else //novo
                     {

@@ -248,7 +248,7 @@ namespace EstatisticaFaltas.Docentes
             }
             else
             {
-                result.Add("<label><b>Todos os alunos</b></label>");
+                result.Add("<label><b>Todos os docentes</b></label>");
             }
 
             var fullResult = new List<string>();
