@@ -1,4 +1,3 @@
-using EnsinoBasico;
 using EstatisticaFaltas.Alunos;
 using InovarMais.Core.Shared;
 using System;
@@ -16,9 +15,6 @@ namespace EstatisticaFaltas.Tests
         public AlunosTest()
         {
             Bd.Limpar();
-            SessionHelper.GetFromSession().AnoLectivo.Inteiro = Bd.Ano;
-            Bd.AnoEscolar(7, "7.º ano");
-            Bd.AnoEscolar(10, "10.º ano");
             Bd.Falta(1, 7, 2, "A", 1, "Matemática", 1, "Ana", 1, new DateTime(2026, 10, 5));
             Bd.Falta(2, 7, 2, "A", 1, "Matemática", 1, "Ana", 4, new DateTime(2026, 10, 6));
             // The vocational class has the main class's id; the M1 absence is recovered once.

@@ -17,8 +17,13 @@ namespace EstatisticaFaltas.Tests
             SQL.Q(bd, sql, values.Select((v, i) => SQL.Parameter("p" + i, v)).ToArray());
         }
 
+        /// <summary>
+        /// Empties every table and puts back what all the tests share: the session in the school
+        /// year Bd.Ano, the names of the 7.º, 8.º and 10.º ano, and the teachers Rui, Sara and Tiago.
+        /// </summary>
         public static void Limpar()
         {
+            EnsinoBasico.SessionHelper.GetFromSession().AnoLectivo.Inteiro = Ano;
             Exec(BdItem.Common, @"truncate common.m_turma, common.c_disciplina, common.c_matrizcurricular, common.m_ofertacurricular,
 common.m_ofertaturno, common.m_matricula, common.m_linhamatricula, common.m_matriculafalta, common.m_ofertaprofessor,
 common.p_professorsumario, common.p_professorpresentesumario, dbo.i_identaluno, dbo.d_professor, dbo.d_nomeanoescolar,
@@ -27,11 +32,8 @@ tomixiccor.m_ofertacurricular, tomixiccor.m_ofertaturno, tomixiccor.m_matricula,
 tomixiccor.m_linhamatriculafalta, tomixiccor.c_modulocurricular, tomixiccor.m_distribuicaomodulo, tomixiccor.p_professorsumario,
 tomixiccor.m_tempotipofalta, tomixiccor.m_professorturno, tomixiccor.m_estatutoalunoprovasrecuperacao,
 tomixiccor.m_estatutoalunomedidascorrectivas, tomixiccor.m_estatutoalunosumariorecupera");
-        }
-
-        public static void AnoEscolar(int ano, string nome)
-        {
-            Exec(BdItem.mSqlConnection, "insert into d_nomeanoescolar values (@p0, @p1) on conflict do nothing", ano, nome);
+            Exec(BdItem.mSqlConnection, "insert into d_nomeanoescolar values (7, '7.º ano'), (8, '8.º ano'), (10, '10.º ano')");
+            Exec(BdItem.mSqlConnection, "insert into d_professor values (2, 'Rui'), (3, 'Sara'), (4, 'Tiago')");
         }
 
         /// <summary>
@@ -45,10 +47,6 @@ tomixiccor.m_estatutoalunomedidascorrectivas, tomixiccor.m_estatutoalunosumarior
             Exec(BdItem.TomixICCOR, "insert into m_estatutoalunosumariorecupera values (@p0, @p1, @p2)", linha, medida ? 0 : id, medida ? id : 0);
         }
 
-        public static void Docente(int id, string nome)
-        {
-            Exec(BdItem.mSqlConnection, "insert into d_professor values (@p0, @p1) on conflict do nothing", id, nome);
-        }
 
         /// <summary>
         /// The class, subject and student of an absence; returns the enrolment line and the shift.

@@ -16,12 +16,6 @@ namespace EstatisticaFaltas.Tests
         public DataServiceTest()
         {
             Bd.Limpar();
-            Bd.AnoEscolar(7, "7.º ano");
-            Bd.AnoEscolar(8, "8.º ano");
-            Bd.AnoEscolar(10, "10.º ano");
-            Bd.Docente(2, "Rui");
-            Bd.Docente(3, "Sara");
-            Bd.Docente(4, "Tiago");
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using EnsinoBasico;
 using EstatisticaFaltas.Disciplinas;
 using System;
 using System.Linq;
@@ -17,10 +16,6 @@ namespace EstatisticaFaltas.Tests
         public DisciplinasTest()
         {
             Bd.Limpar();
-            SessionHelper.GetFromSession().AnoLectivo.Inteiro = Bd.Ano;
-            Bd.AnoEscolar(7, "7.º ano");
-            Bd.AnoEscolar(8, "8.º ano");
-            Bd.AnoEscolar(10, "10.º ano");
             Bd.Falta(1, 7, 1, "A", 1, "Matemática", 1, "Ana", 1, new DateTime(2026, 10, 5));
             Bd.Falta(2, 7, 1, "A", 2, "Português", 1, "Ana", 4, new DateTime(2026, 10, 6));
             Bd.Falta(3, 8, 2, "B", 1, "Matemática", 2, "Rui", 3, new DateTime(2026, 10, 7));

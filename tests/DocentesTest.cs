@@ -1,4 +1,3 @@
-using EnsinoBasico;
 using EstatisticaFaltas.Docentes;
 using System;
 using System.Linq;
@@ -13,13 +12,6 @@ namespace EstatisticaFaltas.Tests
         public DocentesTest()
         {
             Bd.Limpar();
-            SessionHelper.GetFromSession().AnoLectivo.Inteiro = Bd.Ano;
-            Bd.AnoEscolar(7, "7.º ano");
-            Bd.AnoEscolar(8, "8.º ano");
-            Bd.AnoEscolar(10, "10.º ano");
-            Bd.Docente(2, "Rui");
-            Bd.Docente(3, "Sara");
-            Bd.Docente(4, "Tiago");
             Bd.Falta(1, 7, 1, "A", 1, "Matemática", 1, "Ana", 1, new DateTime(2026, 10, 5), docente: 2);
             Bd.Falta(2, 7, 1, "A", 1, "Matemática", 1, "Ana", 4, new DateTime(2026, 10, 6), docente: 2);
             Bd.Falta(3, 8, 2, "B", 2, "Português", 2, "Bruno", 3, new DateTime(2026, 10, 6), docente: 3);

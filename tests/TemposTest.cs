@@ -1,4 +1,3 @@
-using EnsinoBasico;
 using EstatisticaFaltas.Tempos;
 using MiniExcelLibs;
 using System;
@@ -19,10 +18,6 @@ namespace EstatisticaFaltas.Tests
         public TemposTest()
         {
             Bd.Limpar();
-            SessionHelper.GetFromSession().AnoLectivo.Inteiro = Bd.Ano;
-            Bd.AnoEscolar(7, "7.º ano");
-            Bd.AnoEscolar(8, "8.º ano");
-            Bd.AnoEscolar(10, "10.º ano");
             Bd.Falta(1, 8, 2, "B", 1, "Matemática", 2, "Bruno", 4, new DateTime(2026, 10, 5), "9:00", "9:50");
             Bd.Falta(2, 7, 1, "A", 1, "Matemática", 1, "Ana", 1, new DateTime(2026, 10, 5), "9:00", "9:50");
             Bd.Falta(3, 7, 1, "A", 2, "Português", 1, "Ana", 2, new DateTime(2026, 10, 5), "9:00", "9:50");
