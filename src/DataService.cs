@@ -380,9 +380,9 @@ where anolectivo = @anoL and DataFalta between @st and @fn ";
             if (tiposFalta.Contains(Info.TipoFalta.FM)) lColunas.Add("count(case fk_tipofalta when 2 then 1 else null end)");
 
 
-            // top(5) limits each database separately. The merged list is cut to 5 again at the
-            // end, so a group in the top five of only the combined totals can be missing.
-            var sql = @"select " + (allData ? "" : "top(5)") + @" " + string.Join(", ", lGrupoBy) + @", 
+            // With the vocational series merged, neither database's list is cut before the merge:
+            // the merged list is cut to 5 at the end.
+            var sql = @"select " + (allData || ApplicationHelper.GetFromApplication().Config.TemProfissional ? "" : "top(5)") + @" " + string.Join(", ", lGrupoBy) + @", 
 (" + string.Join(" + ", lColunas) + @") Todas,
 count(case fk_tipofalta when 1 then 1 else null end) FI,
 count(case fk_tipofalta when 2 then 1 else null end) FM,
@@ -408,7 +408,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
 
             Dictionary<int, string> dAlunos = new Dictionary<int, string>();
-            if (alunos)
+            if (alunos && dt.Rows.Count > 0)
             {
                 var dAlunos2 = SQL.Q(BdItem.mSqlConnection,
                                     @"select pk_identaluno, Nome from i_identaluno where pk_identaluno in (" + string.Join(", ", dt.Distinct("FK_Aluno").Select(x => x.ToString())) + ")", SQL.EmptyParam);
@@ -416,7 +416,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             }
 
             Dictionary<int, string> dDocentes = new Dictionary<int, string>();
-            if (professores)
+            if (professores && dt.Rows.Count > 0)
             {
                 var dDocentes2 = SQL.Q(BdItem.mSqlConnection,
                                       @"select pk_professor, Nome from d_professor where pk_professor in (" + string.Join(", ", dt.Distinct("fk_professor").Select(x => x.ToString())) + ")", SQL.EmptyParam);
@@ -485,7 +485,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             if (ApplicationHelper.GetFromApplication().Config.TemProfissional)
             {
-                foreach (var graph in GetDataSourceGraficoProfissional(anoL, anos, turmas, disciplinas, alunos, professores, tiposFalta, ordenacaoDesc, allData, inicio, fim).Valores)
+                foreach (var graph in GetDataSourceGraficoProfissional(anoL, anos, turmas, disciplinas, alunos, professores, tiposFalta, ordenacaoDesc, true, inicio, fim).Valores)
                 {
 
                     //graph pre existente
@@ -719,7 +719,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (tiposFalta.Contains(Info.TipoFalta.FM)) lColunas.Add("count(case fk_tipofalta when 2 then 1 else null end)");
 
 
-            var sql = @"select " + (allData ? "" : "top(5)") + @" FK_Ano, (" + string.Join(" + ", lColunas) + @") Todas,
+            var sql = @"select " + (allData || ApplicationHelper.GetFromApplication().Config.TemProfissional ? "" : "top(5)") + @" FK_Ano, (" + string.Join(" + ", lColunas) + @") Todas,
 count(case fk_tipofalta when 1 then 1 else null end) FI,
 count(case fk_tipofalta when 2 then 1 else null end) FM,
 count(case fk_tipofalta when 3 then 1 else null end) FD,
@@ -768,7 +768,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             if (ApplicationHelper.GetFromApplication().Config.TemProfissional)
             {
-                foreach (var graph in GetAnoComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, allData, inicio, fim).Valores)
+                foreach (var graph in GetAnoComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, true, inicio, fim).Valores)
                 {
 
                     //graph pre existente
@@ -907,7 +907,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (tiposFalta.Contains(Info.TipoFalta.FM)) lColunas.Add("count(case fk_tipofalta when 2 then 1 else null end)");
 
 
-            var sql = @"select " + (allData ? "" : "top(5)") + @" pk_turma, designacao, FK_Ano, (" + string.Join(" + ", lColunas) + @") Todas,
+            var sql = @"select " + (allData || ApplicationHelper.GetFromApplication().Config.TemProfissional ? "" : "top(5)") + @" pk_turma, designacao, FK_Ano, (" + string.Join(" + ", lColunas) + @") Todas,
 count(case fk_tipofalta when 1 then 1 else null end) FI,
 count(case fk_tipofalta when 2 then 1 else null end) FM,
 count(case fk_tipofalta when 3 then 1 else null end) FD,
@@ -957,7 +957,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (ApplicationHelper.GetFromApplication().Config.TemProfissional)
             {
 
-                foreach (var graph in GetTurmasComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, allData, inicio, fim).Valores)
+                foreach (var graph in GetTurmasComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, true, inicio, fim).Valores)
                 {
 
                     //graph pre existente
@@ -1096,7 +1096,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (tiposFalta.Contains(Info.TipoFalta.FM)) lColunas.Add("count(case fk_tipofalta when 2 then 1 else null end)");
 
 
-            var sql = @"select " + (allData ? "" : "top(5)") + @" NomeExtenso, (" + string.Join(" + ", lColunas) + @") Todas,
+            var sql = @"select " + (allData || ApplicationHelper.GetFromApplication().Config.TemProfissional ? "" : "top(5)") + @" NomeExtenso, (" + string.Join(" + ", lColunas) + @") Todas,
 count(case fk_tipofalta when 1 then 1 else null end) FI,
 count(case fk_tipofalta when 2 then 1 else null end) FM,
 count(case fk_tipofalta when 3 then 1 else null end) FD,
@@ -1141,7 +1141,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             if (ApplicationHelper.GetFromApplication().Config.TemProfissional)
             {
-                foreach (var graph in GetDisciplinasComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, allData, inicio, fim).Valores)
+                foreach (var graph in GetDisciplinasComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, true, inicio, fim).Valores)
                 {
 
                     //graph pre existente
@@ -1278,7 +1278,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (tiposFalta.Contains(Info.TipoFalta.FM)) lColunas.Add("count(case fk_tipofalta when 2 then 1 else null end)");
 
 
-            var sql = @"select " + (allData ? "" : "top(5)") + @" FK_Aluno, (" + string.Join(" + ", lColunas) + @") Todas,
+            var sql = @"select " + (allData || ApplicationHelper.GetFromApplication().Config.TemProfissional ? "" : "top(5)") + @" FK_Aluno, (" + string.Join(" + ", lColunas) + @") Todas,
 count(case fk_tipofalta when 1 then 1 else null end) FI,
 count(case fk_tipofalta when 2 then 1 else null end) FM,
 count(case fk_tipofalta when 3 then 1 else null end) FD,
@@ -1336,7 +1336,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (ApplicationHelper.GetFromApplication().Config.TemProfissional)
             {
 
-                foreach (var graph in GetAlunosComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, allData, inicio, fim).Valores)
+                foreach (var graph in GetAlunosComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, true, inicio, fim).Valores)
                 {
 
                     //graph pre existente
@@ -1479,7 +1479,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (tiposFalta.Contains(Info.TipoFalta.FM)) lColunas.Add("count(case fk_tipofalta when 2 then 1 else null end)");
 
 
-            var sql = @"select " + (allData ? "" : "top(5)") + @" fk_professor, (" + string.Join(" + ", lColunas) + @") Todas,
+            var sql = @"select " + (allData || ApplicationHelper.GetFromApplication().Config.TemProfissional ? "" : "top(5)") + @" fk_professor, (" + string.Join(" + ", lColunas) + @") Todas,
 count(case fk_tipofalta when 1 then 1 else null end) FI,
 count(case fk_tipofalta when 2 then 1 else null end) FM,
 count(case fk_tipofalta when 3 then 1 else null end) FD,
@@ -1530,7 +1530,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             if (ApplicationHelper.GetFromApplication().Config.TemProfissional)
             {
 
-                foreach (var graph in GetProfessoresComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, allData, inicio, fim).Valores)
+                foreach (var graph in GetProfessoresComMaisFaltasProfissional(anoL, tiposFalta, ordenacaoDesc, true, inicio, fim).Valores)
                 {
 
                     //graph pre existente

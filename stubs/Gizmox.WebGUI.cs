@@ -64,6 +64,13 @@ namespace Gizmox.WebGUI.Forms
     {
         public string CustomTemplate { get; set; }
 
+        // In the web framework a form's Size is the area its controls are laid out in.
+        public new System.Drawing.Size Size
+        {
+            get { return ClientSize; }
+            set { ClientSize = value; }
+        }
+
         public new FormBorderStyle FormBorderStyle
         {
             get { return (FormBorderStyle)base.FormBorderStyle; }

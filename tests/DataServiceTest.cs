@@ -164,6 +164,37 @@ namespace EstatisticaFaltas.Tests
         }
 
         [Fact]
+        public void RankingsJuntamAsListasInteirasAntesDeCortar()
+        {
+            // Aluno A to F in the classes A to F of the 7.º ano; B has 9 FI in the main database
+            // and 1 in the vocational one, the others 1 to 5.
+            var faltas = new[] { 1, 9, 2, 3, 4, 5 };
+            for (var t = 1; t <= 6; t++)
+            {
+                var letra = ((char)('A' + t - 1)).ToString();
+                for (var i = 0; i < faltas[t - 1]; i++) Bd.Falta(t * 100 + i, 7, t, letra, 1, "Matemática", t, "Aluno " + letra, 1, new DateTime(2026, 10, 5));
+            }
+            Bd.FaltaProfissional(1, 7, 2, "B", 7, "Eletrónica", 2, "Aluno B", 1, new DateTime(2026, 10, 5), 2);
+            var fi = new List<Tipo> { Tipo.FI };
+
+            Assert.Equal(new[] { "7.º ano A 1", "7.º ano C 2", "7.º ano D 3", "7.º ano E 4", "7.º ano F 5" },
+                DataService.GetTurmasComMaisFaltas(Bd.Ano, fi, false, false, Inicio, Fim).Valores.Select(x => x.SerieName + " " + x.Total));
+            Assert.Equal(new[] { "Aluno A 1", "Aluno C 2", "Aluno D 3", "Aluno E 4", "Aluno F 5" },
+                DataService.GetAlunosComMaisFaltas(Bd.Ano, fi, false, false, Inicio, Fim).Valores.Select(x => x.SerieName + " " + x.Total));
+        }
+
+        [Fact]
+        public void GraficoSoComFaltasProfissionais()
+        {
+            Bd.FaltaProfissional(1, 10, 5, "P", 7, "Eletrónica", 3, "Eva", 1, new DateTime(2026, 10, 6), 2);
+            Bd.FaltaProfissional(2, 10, 5, "P", 8, "Física", 3, "Eva", 1, new DateTime(2026, 10, 7), 3);
+            var fi = new List<Tipo> { Tipo.FI };
+
+            Assert.Equal(new[] { "Eva 2 FI2" }, DataService.GetDataSourceGrafico(Bd.Ano, false, false, false, true, false, fi, true, true, Inicio, Fim).Valores.Select(Serie));
+            Assert.Equal(new[] { "Rui 1 FI1", "Sara 1 FI1" }, DataService.GetDataSourceGrafico(Bd.Ano, false, false, false, false, true, fi, true, true, Inicio, Fim).Valores.Select(Serie));
+        }
+
+        [Fact]
         public void GraficoParametrizavelAgrupaPeloQueSeEscolhe()
         {
             DuasBases();

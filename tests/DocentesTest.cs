@@ -42,6 +42,11 @@ namespace EstatisticaFaltas.Tests
             Assert.Contains("<label><b>Anos:</b></label><br /> <label> - 7.º</label>", html);
             Assert.Contains("<label><b>Todos os docentes</b></label>", html);
             Assert.DoesNotContain("alunos", html);
+            Assert.Contains("<br /> <label><b>Todas as turmas</b></label>", html);
+
+            vm.currentFiltroAnos.Clear();
+            vm.currentFiltroDocentes.Add(vm.GetAllDocentes()[0]);
+            Assert.Contains("<label><b>Todos os anos</b></label><br />", vm.GetCurrentFiltersHtml());
         }
     }
 }

@@ -159,7 +159,7 @@ namespace EstatisticaFaltas.Disciplinas
             }
             else
             {
-                strings.Add("<b>Todos os anos</b></label>");
+                strings.Add("<label><b>Todos os anos</b></label>");
             }
             strings.Add("<br />");
             if (Turmas.Count() != currentFiltroTurmas.Count() && currentFiltroTurmas.Count() > 0)
@@ -180,7 +180,7 @@ namespace EstatisticaFaltas.Disciplinas
             }
             else
             {
-                strings.Add("<label><b>Todas as disciplinas<b /></label>");
+                strings.Add("<label><b>Todas as disciplinas</b></label>");
             }
             var stringResults = new List<string>();
             // The "<br />" separators are ignored here, so only the three placeholders decide the

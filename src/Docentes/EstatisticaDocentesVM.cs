@@ -214,7 +214,7 @@ namespace EstatisticaFaltas.Docentes
             }
             else
             {
-                result.Add("<b>Todas os anos</b></label>");
+                result.Add("<label><b>Todos os anos</b></label>");
             }
             result.Add("<br />");
 
@@ -226,7 +226,7 @@ namespace EstatisticaFaltas.Docentes
             }
             else
             {
-                result.Add("<label><b>Todos as turmas</b></label>");
+                result.Add("<label><b>Todas as turmas</b></label>");
             }
             result.Add("<br />");
 
