@@ -105,9 +105,10 @@ namespace EstatisticaFaltas.Tests
 
             vm.currentFiltroTurmas.Add(vm.GetAllTurmas()[2]);
             Assert.Equal("Filtros ativos: 10.º P", vm.GetCurrentFilters());
-            Assert.Contains("<label><b>Turmas:</b></label><br /> <label> - 10.º P</label>", vm.GetCurrentFiltersHtml());
-            Assert.Contains("<label><b>Todos os anos</b></label>", vm.GetCurrentFiltersHtml());
-            Assert.Contains("<br /> <label><b>Todas as disciplinas</b></label>", vm.GetCurrentFiltersHtml());
+            var html = vm.GetCurrentFiltersHtml();
+            Assert.Contains("<label><b>Turmas:</b></label><br /> <label> - 10.º P</label>", html);
+            Assert.Contains("<label><b>Todos os anos</b></label>", html);
+            Assert.Contains("<br /> <label><b>Todas as disciplinas</b></label>", html);
             Assert.Equal(new[] { "10.º P Eletrónica 1 0" }, vm.GetData().Select(x => $"{x.Turma} {x.Disciplina} {x.FI} {x.FJ}"));
 
             vm.currentFiltroDisciplinas.AddRange(Enumerable.Range(1, 8).Select(i => new EstatisticaDisciplinaVM.Disciplina { Nome = "Disciplina de nome comprido " + i }));
