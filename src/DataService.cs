@@ -333,9 +333,9 @@ where anolectivo = @anoL and DataFalta between @st and @fn ";
             resp.TipoGrafico = GraphInfo.Tipo.Flexivel;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            // With no types the SQL sum and the IN list would be empty and the query invalid, so
-            // the method stops here.
-            if (!tiposFalta.Any()) return resp;
+            // With no types other than RJ and RI, which have no count column, the SQL sum would be
+            // empty and the query invalid, so the method stops here.
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lGrupoBy = new List<string>();
             var lTabelas = new List<string>();
@@ -552,7 +552,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.Flexivel;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lGrupoBy = new List<string>();
             var lTabelas = new List<string>();
@@ -707,7 +707,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.AnosComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
 
@@ -820,7 +820,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.AnosComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
 
@@ -895,7 +895,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.TurmasComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
 
@@ -1009,7 +1009,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.TurmasComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
 
@@ -1084,7 +1084,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.DisciplinasComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
 
@@ -1194,7 +1194,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.DisciplinasComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
 
@@ -1265,7 +1265,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.AlunosComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
 
             var lColunas = new List<string>();
@@ -1390,7 +1390,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.AlunosComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
 
             var lColunas = new List<string>();
@@ -1468,7 +1468,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.ProfessoresComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
             if (tiposFalta.Contains(Info.TipoFalta.FI)) lColunas.Add("count(case fk_tipofalta when 1 then 1 else null end)");
@@ -1583,7 +1583,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             resp.TipoGrafico = GraphInfo.Tipo.ProfessoresComMaisFaltas;
             resp.Valores = new List<GraphInfo.DataSource>();
 
-            if (!tiposFalta.Any()) return resp;
+            if (!tiposFalta.Any(x => x != Info.TipoFalta.RJ && x != Info.TipoFalta.RI)) return resp;
 
             var lColunas = new List<string>();
             if (tiposFalta.Contains(Info.TipoFalta.FI)) lColunas.Add("count(case fk_tipofalta when 1 then 1 else null end)");

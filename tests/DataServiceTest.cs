@@ -137,6 +137,10 @@ namespace EstatisticaFaltas.Tests
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, menos.Valores.Select(x => x.Total));
             Assert.Empty(DataService.GetTurmasComMaisFaltas(Bd.Ano, new List<Tipo>(), true, false, Inicio, Fim).Valores);
             Assert.Empty(DataService.GetDataSourceGrafico(Bd.Ano, true, false, false, false, false, new List<Tipo>(), true, false, Inicio, Fim).Valores);
+            // RJ and RI alone: no type that the database counts.
+            var recuperacao = new List<Tipo> { Tipo.RJ, Tipo.RI };
+            Assert.Empty(DataService.GetTurmasComMaisFaltas(Bd.Ano, recuperacao, true, false, Inicio, Fim).Valores);
+            Assert.Empty(DataService.GetDataSourceGrafico(Bd.Ano, true, false, false, false, false, recuperacao, true, false, Inicio, Fim).Valores);
         }
 
         [Fact]
