@@ -38,14 +38,16 @@ namespace EstatisticaFaltas.Tests
         {
             var form = Abrir();
             Ui.Tick(form, "DGAnos", 1);
+            // A tick that reaches the grid while another row is current.
+            Ui.Get<DataGridView>(form, "DGDisciplinas").Rows[1].Cells[0].Value = false;
             Ui.Press(form, "btFiltrar");
 
             Assert.True(chamado);
             Assert.True(form.IsDisposed);
-            Assert.Equal(new[] { "10.º P Eletrónica 1 0", "7.º A Matemática 1 0", "7.º A Português 0 1" },
+            Assert.Equal(new[] { "10.º P Eletrónica 1 0", "7.º A Português 0 1" },
                 vm.GetData().Select(x => $"{x.Turma} {x.Disciplina} {x.FI} {x.FJ}"));
-            Assert.Equal(2, vm.GetTotal().FI);
-            Assert.Equal("Filtros ativos: 7.º; 10.º; Todas as turmas; Todas as disciplinas", vm.GetCurrentFilters());
+            Assert.Equal(1, vm.GetTotal().FI);
+            Assert.Equal("Filtros ativos: 7.º; 10.º; Todas as turmas; Eletrónica; Português", vm.GetCurrentFilters());
         }
 
         [Fact]

@@ -62,12 +62,15 @@ namespace EstatisticaFaltas.Tests
             Assert.True(Ui.Get<CheckBox>(form, "ckbAllAnos").Checked);
 
             Ui.Tick(form, "DGTempos", 0);
+            // A tick that reaches the grid after the user has moved on: row 1 changes while row 0
+            // is current.
+            Ui.Get<DataGridView>(form, "DGTempos").Rows[1].Cells[0].Value = false;
             Ui.Press(form, "btFiltrar");
 
             Assert.True(chamado);
             Assert.True(form.IsDisposed);
-            Assert.Equal(new[] { "10:00", "14:00" }, vm.currentFiltroTempo);
-            Assert.Equal(new[] { "10:00 - 10:50", "14:00 - 14:50" }, vm.GetData().Select(x => x.Tempo));
+            Assert.Equal(new[] { "14:00" }, vm.currentFiltroTempo);
+            Assert.Equal(new[] { "14:00 - 14:50" }, vm.GetData().Select(x => x.Tempo));
         }
 
         [Fact]

@@ -137,10 +137,8 @@ namespace EstatisticaFaltas.Disciplinas
 
         private void DGAnos_CellValueChanged(object sender, Gizmox.WebGUI.Forms.DataGridViewCellEventArgs e)
         {
-            // The row comes from CurrentRow rather than e.RowIndex, so this relies on the edited
-            // cell being in the current row.
-            EstatisticaDisciplinaVM.Ano ano = (EstatisticaDisciplinaVM.Ano)DGAnos.CurrentRow.Tag;
-            if ((bool)DGAnos.CurrentRow.Cells[ckbAno.Index].Value)
+            EstatisticaDisciplinaVM.Ano ano = (EstatisticaDisciplinaVM.Ano)DGAnos.Rows[e.RowIndex].Tag;
+            if ((bool)DGAnos.Rows[e.RowIndex].Cells[ckbAno.Index].Value)
             {
                 lAnosEscolhidos.Add(ano);
             }
@@ -154,8 +152,8 @@ namespace EstatisticaFaltas.Disciplinas
 
         private void DGTurmas_CellValueChanged(object sender, Gizmox.WebGUI.Forms.DataGridViewCellEventArgs e)
         {
-            EstatisticaDisciplinaVM.Turma turma = (EstatisticaDisciplinaVM.Turma)DGTurmas.CurrentRow.Tag;
-            if ((bool)DGTurmas.CurrentRow.Cells[ckbTurma.Index].Value)
+            EstatisticaDisciplinaVM.Turma turma = (EstatisticaDisciplinaVM.Turma)DGTurmas.Rows[e.RowIndex].Tag;
+            if ((bool)DGTurmas.Rows[e.RowIndex].Cells[ckbTurma.Index].Value)
             {
                 lTurmasEscolhidos.Add(turma);
             }
@@ -169,8 +167,8 @@ namespace EstatisticaFaltas.Disciplinas
 
         private void DGDisciplinas_CellValueChanged(object sender, Gizmox.WebGUI.Forms.DataGridViewCellEventArgs e)
         {
-            EstatisticaDisciplinaVM.Disciplina disciplina = (EstatisticaDisciplinaVM.Disciplina)DGDisciplinas.CurrentRow.Tag;
-            if ((bool)DGDisciplinas.CurrentRow.Cells[ckbDisciplina.Index].Value)
+            EstatisticaDisciplinaVM.Disciplina disciplina = (EstatisticaDisciplinaVM.Disciplina)DGDisciplinas.Rows[e.RowIndex].Tag;
+            if ((bool)DGDisciplinas.Rows[e.RowIndex].Cells[ckbDisciplina.Index].Value)
             {
                 lDisciplinasEscolhidos.Add(disciplina);
             }

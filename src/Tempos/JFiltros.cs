@@ -85,9 +85,9 @@ namespace EstatisticaFaltas.Tempos
 
         private void DGTempos_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            // Takes the edited row from CurrentRow and the new value from its check cell.
-            var tempo = (string)DGTempos.CurrentRow.Tag;
-            if ((bool)DGTempos.CurrentRow.Cells[this.ckbTempo.Index].Value == true)
+            // Takes the edited row from the event and the new value from its check cell.
+            var tempo = (string)DGTempos.Rows[e.RowIndex].Tag;
+            if ((bool)DGTempos.Rows[e.RowIndex].Cells[this.ckbTempo.Index].Value == true)
             {
                 this.lTemposEscolhidos.Add(tempo);
             }
