@@ -62,16 +62,16 @@ namespace EstatisticaFaltas.Tempos
                     {
                         // Colour key: FI and FD are red, FJ is green, and any other absence type
                         // is blue.
-                        var churchaki = "blue";
+                        var cor = "blue";
                         if (aluno.TipoFalta == Info.TipoFalta.FI || aluno.TipoFalta == Info.TipoFalta.FD)
                         {
-                            churchaki = "red";
+                            cor = "red";
                         }
                         if (aluno.TipoFalta == Info.TipoFalta.FJ)
                         {
-                            churchaki = "green";
+                            cor = "green";
                         }
-                        html.Add("<label>" + aluno.Processo + " - " + aluno.Aluno + " <b style=\"color: " + churchaki + "\">(" + aluno.TipoFalta.ToString() + ")</b></label>");
+                        html.Add("<label>" + aluno.Processo + " - " + aluno.Aluno + " <b style=\"color: " + cor + "\">(" + aluno.TipoFalta.ToString() + ")</b></label>");
                         html.Add("<br />");
                     }
                     html.Add("<br />");
