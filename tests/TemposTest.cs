@@ -59,7 +59,7 @@ namespace EstatisticaFaltas.Tests
         {
             var form = Abrir();
             Assert.Equal(new[] { true, true, true }, Ui.Ticks(form, "DGTempos"));
-            Assert.True(Ui.Get<CheckBox>(form, "ckbAllAnos").Checked);
+            Assert.True(Ui.Get<CheckBox>(form, "ckbAllTempos").Checked);
 
             Ui.Tick(form, "DGTempos", 0);
             // A tick that reaches the grid after the user has moved on: row 1 changes while row 0
@@ -79,7 +79,7 @@ namespace EstatisticaFaltas.Tests
             vm.currentFiltroTempo.Add("14:00");
             var form = Abrir();
             Assert.Equal(new[] { false, false, true }, Ui.Ticks(form, "DGTempos"));
-            var todos = Ui.Get<CheckBox>(form, "ckbAllAnos");
+            var todos = Ui.Get<CheckBox>(form, "ckbAllTempos");
             Assert.False(todos.Checked);
             todos.Checked = true;
             Assert.Equal(new[] { true, true, true }, Ui.Ticks(form, "DGTempos"));

@@ -26,7 +26,7 @@ namespace EstatisticaFaltas.Tempos
         private Action React;
 
         private IContainer components;
-        private CheckBox ckbAllAnos;
+        private CheckBox ckbAllTempos;
         private DataGridView DGTempos;
         private DataGridViewCheckBoxColumn ckbTempo;
         private DataGridViewTextBoxColumn dgtTempo;
@@ -46,7 +46,7 @@ namespace EstatisticaFaltas.Tempos
         private void Fill()
         {
             // Parar de ouvir os eventos, até preencher
-            this.ckbAllAnos.CheckedChanged -= this.ckbAllTempos_CheckedChanged;
+            this.ckbAllTempos.CheckedChanged -= this.ckbAllTempos_CheckedChanged;
             this.DGTempos.CellValueChanged -= this.DGTempos_CellValueChanged;
             DGTempos.Rows.Clear();
             // An empty selection means "all". Every slot is then ticked and added, so the list
@@ -64,12 +64,7 @@ namespace EstatisticaFaltas.Tempos
                     lTemposEscolhidos.Add(t);
                 }
 
-                var template = new Object[]
-                {
-                    isTempoChecked,
-                    t
-                };
-                var row = DGTempos.Rows.Add(template);
+                var row = DGTempos.Rows.Add(new object[] { isTempoChecked, t });
                 DGTempos.Rows[row].Tag = t;
             }
             // Volta a dar o registo
@@ -78,16 +73,16 @@ namespace EstatisticaFaltas.Tempos
             // tick-all loop.
             if (lTemposEscolhidos.Count() == DGTempos.Rows.Count)
             {
-                this.ckbAllAnos.Checked = true;
+                this.ckbAllTempos.Checked = true;
             }
-            this.ckbAllAnos.CheckedChanged += this.ckbAllTempos_CheckedChanged;
+            this.ckbAllTempos.CheckedChanged += this.ckbAllTempos_CheckedChanged;
         }
 
         private void DGTempos_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             // Takes the edited row from the event and the new value from its check cell.
             var tempo = (string)DGTempos.Rows[e.RowIndex].Tag;
-            if ((bool)DGTempos.Rows[e.RowIndex].Cells[this.ckbTempo.Index].Value == true)
+            if ((bool)DGTempos.Rows[e.RowIndex].Cells[this.ckbTempo.Index].Value)
             {
                 this.lTemposEscolhidos.Add(tempo);
             }
@@ -107,11 +102,11 @@ namespace EstatisticaFaltas.Tempos
             {
                 // Only rows whose tick differs are changed, so the list never gets a slot twice or
                 // loses one it did not hold.
-                if ((bool)row.Cells[this.ckbTempo.Index].Value != this.ckbAllAnos.Checked)
+                if ((bool)row.Cells[this.ckbTempo.Index].Value != this.ckbAllTempos.Checked)
                 {
-                    row.Cells[this.ckbTempo.Index].Value = this.ckbAllAnos.Checked;
+                    row.Cells[this.ckbTempo.Index].Value = this.ckbAllTempos.Checked;
                     var tempo = (string)row.Tag;
-                    if (this.ckbAllAnos.Checked == true)
+                    if (this.ckbAllTempos.Checked)
                     {
                         this.lTemposEscolhidos.Add(tempo);
                     }
@@ -152,7 +147,7 @@ namespace EstatisticaFaltas.Tempos
 
         private void InitializeComponent()
         {
-            this.ckbAllAnos = new CheckBox();
+            this.ckbAllTempos = new CheckBox();
             this.DGTempos = new DataGridView();
             this.ckbTempo = new DataGridViewCheckBoxColumn();
             this.dgtTempo = new DataGridViewTextBoxColumn();
@@ -160,13 +155,13 @@ namespace EstatisticaFaltas.Tempos
             ((ISupportInitialize)this.DGTempos).BeginInit();
             this.SuspendLayout();
             // 
-            // ckbAllAnos
+            // ckbAllTempos
             // 
-            this.ckbAllAnos.AutoSize = true;
-            this.ckbAllAnos.Location = new Point(17, 15);
-            this.ckbAllAnos.Name = "ckbAllAnos";
-            this.ckbAllAnos.Size = new Size(15, 14);
-            this.ckbAllAnos.TabIndex = 3;
+            this.ckbAllTempos.AutoSize = true;
+            this.ckbAllTempos.Location = new Point(17, 15);
+            this.ckbAllTempos.Name = "ckbAllTempos";
+            this.ckbAllTempos.Size = new Size(15, 14);
+            this.ckbAllTempos.TabIndex = 3;
             // 
             // DGTempos
             // 
@@ -212,7 +207,7 @@ namespace EstatisticaFaltas.Tempos
             // JFiltros
             // 
             this.Controls.Add(this.btFiltrar);
-            this.Controls.Add(this.ckbAllAnos);
+            this.Controls.Add(this.ckbAllTempos);
             this.Controls.Add(this.DGTempos);
             this.CustomTemplate = "PopUpMove";
             this.FormBorderStyle = FormBorderStyle.Sizable;
