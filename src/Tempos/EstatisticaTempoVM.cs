@@ -55,7 +55,7 @@ namespace EstatisticaFaltas.Tempos
             var textList = new List<string>();
             if (allTempos.Count() != currentFiltroTempo.Count())
             {
-                textList.AddRange(currentFiltroTempo.Select(x => x).Distinct());
+                textList.AddRange(currentFiltroTempo.Distinct());
             }
 
             if (!textList.Any())
@@ -107,7 +107,7 @@ namespace EstatisticaFaltas.Tempos
             {
                 // The filter matches start times only, so every slot with a chosen start is kept
                 // whatever its end.
-                finalValue.RemoveAll(x => !currentFiltroTempo.Select(f => f).Contains(x.HoraInicio));
+                finalValue.RemoveAll(x => !currentFiltroTempo.Contains(x.HoraInicio));
             }
 
             // Grouped by start and end together. For example, 08:15–09:00 and 08:15–09:45 become
