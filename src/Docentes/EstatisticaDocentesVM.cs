@@ -61,7 +61,7 @@ namespace EstatisticaFaltas.Docentes
             currentFiltroAnos = new List<Ano>();
             currentFiltroTurmas = new List<Turma>();
             currentFiltroDisciplinas = new List<Disciplina>();
-            currentFiltroDocentes = new List<EstatisticaDocentesVM.Docente>();
+            currentFiltroDocentes = new List<Docente>();
         }
 
         public List<Ano> GetAllAnos()
@@ -103,10 +103,10 @@ namespace EstatisticaFaltas.Docentes
             var map = BigData.Select(l => new { l.IdDocente, l.Docente }).Distinct();
             foreach (var item in map.OrderBy(f => f.Docente))
             {
-                var itemLis = BigData.FindAll(f => f.IdDocente == item.IdDocente);
-                var idsAnos = itemLis.Select(f => f.IdAno).Distinct().ToList();
-                var idsTurmas = itemLis.Select(f => f.IdTurma).Distinct().ToList();
-                var idsDisciplina = itemLis.Select(f => f.IdDisciplina).Distinct().ToList();
+                var itemList = BigData.FindAll(f => f.IdDocente == item.IdDocente);
+                var idsAnos = itemList.Select(f => f.IdAno).Distinct().ToList();
+                var idsTurmas = itemList.Select(f => f.IdTurma).Distinct().ToList();
+                var idsDisciplina = itemList.Select(f => f.IdDisciplina).Distinct().ToList();
 
                 all.Add(new Docente()
                 {
@@ -129,9 +129,9 @@ namespace EstatisticaFaltas.Docentes
             foreach (var item in map.OrderBy(f => f.Disciplina))
             {
                 // The year and class ids list where this subject appears, each without duplicates.
-                var itemLis = BigData.FindAll(f => f.IdDisciplina == item.IdDisciplina);
-                var idsAnos = itemLis.Select(x => x.IdAno).Distinct().ToList();
-                var idsTurmas = itemLis.Select(x => x.IdTurma).Distinct().ToList();
+                var itemList = BigData.FindAll(f => f.IdDisciplina == item.IdDisciplina);
+                var idsAnos = itemList.Select(x => x.IdAno).Distinct().ToList();
+                var idsTurmas = itemList.Select(x => x.IdTurma).Distinct().ToList();
 
                 all.Add(new Disciplina()
                 {
@@ -167,8 +167,8 @@ namespace EstatisticaFaltas.Docentes
         {
             var allAnos = GetAllAnos();
             var allTurmas = GetAllTurmas();
-            var alllDisciplinas = GetAllDisciplinas();
-            var alllDocentes = GetAllDocentes();
+            var allDisciplinas = GetAllDisciplinas();
+            var allDocentes = GetAllDocentes();
 
             var result = new List<string>();
             // If every available item is selected, the count matches and the filter is treated as
@@ -179,10 +179,10 @@ namespace EstatisticaFaltas.Docentes
             if (allTurmas.Count() != currentFiltroTurmas.Count())
                 result.AddRange(currentFiltroTurmas.Select(x => x.Nome).Distinct());
 
-            if (alllDisciplinas.Count() != currentFiltroDisciplinas.Count())
+            if (allDisciplinas.Count() != currentFiltroDisciplinas.Count())
                 result.AddRange(currentFiltroDisciplinas.Select(x => x.Nome).Distinct());
 
-            if (alllDocentes.Count() != currentFiltroDocentes.Count())
+            if (allDocentes.Count() != currentFiltroDocentes.Count())
                 result.AddRange(currentFiltroDocentes.Select(x => x.Nome).Distinct());
 
             if (!result.Any())
@@ -202,8 +202,8 @@ namespace EstatisticaFaltas.Docentes
         {
             var allAnos = GetAllAnos();
             var allTurmas = GetAllTurmas();
-            var alllDisciplinas = GetAllDisciplinas();
-            var alllDocentes = GetAllDocentes();
+            var allDisciplinas = GetAllDisciplinas();
+            var allDocentes = GetAllDocentes();
 
             var result = new List<string>();
             // A selection that is empty or covers every item is shown as the default "all" line.
@@ -230,7 +230,7 @@ namespace EstatisticaFaltas.Docentes
             }
             result.Add("<br />");
 
-            if (alllDisciplinas.Count() != currentFiltroDisciplinas.Count() && currentFiltroDisciplinas.Count() > 0)
+            if (allDisciplinas.Count() != currentFiltroDisciplinas.Count() && currentFiltroDisciplinas.Count() > 0)
             {
                 result.Add("<label><b>Disciplinas:</b></label>");
                 result.AddRange(currentFiltroDisciplinas.Select(x => "<label> - " + x.Nome + "</label>").Distinct());
@@ -241,7 +241,7 @@ namespace EstatisticaFaltas.Docentes
             }
             result.Add("<br />");
 
-            if (alllDocentes.Count() != currentFiltroDocentes.Count() && currentFiltroDocentes.Count() > 0)
+            if (allDocentes.Count() != currentFiltroDocentes.Count() && currentFiltroDocentes.Count() > 0)
             {
                 result.Add("<label><b>Docentes:</b></label>");
                 result.AddRange(currentFiltroDocentes.Select(x => "<label> - " + x.Nome + "</label>").Distinct());
@@ -328,7 +328,6 @@ namespace EstatisticaFaltas.Docentes
                 newItem.FI = item.Count(x => x.Tipo == DataService.Info.TipoFalta.FI);
                 newItem.FJ = item.Count(x => x.Tipo == DataService.Info.TipoFalta.FJ);
                 newItem.FP = item.Count(x => x.Tipo == DataService.Info.TipoFalta.FP);
-                newItem.FD = item.Count(x => x.Tipo == DataService.Info.TipoFalta.FD);
                 newItem.FD = item.Count(x => x.Tipo == DataService.Info.TipoFalta.FD);
                 newItem.FM = item.Count(x => x.Tipo == DataService.Info.TipoFalta.FM);
                 newItem.TPC = item.Count(x => x.Tipo == DataService.Info.TipoFalta.TPC);
