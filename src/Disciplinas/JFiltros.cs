@@ -237,7 +237,7 @@ namespace EstatisticaFaltas.Disciplinas
                 var current = (bool)row.Cells[ckbTurma.Index].Value;
                 if (previous != current)
                 {
-                    if (!(bool)row.Cells[ckbTurma.Index].Value)
+                    if (!current)
                     {
                         lTurmasEscolhidos.RemoveAll(x => x.IdTurma == turma.IdTurma && x.App == turma.App);
                     }
@@ -261,7 +261,7 @@ namespace EstatisticaFaltas.Disciplinas
 
             // Only IdTurma is collected here, so App is not taken into account when matching
             // subjects.
-            var disciplinas = lTurmasEscolhidos.Select(x => x.IdTurma).ToList();
+            var turmasSelected = lTurmasEscolhidos.Select(x => x.IdTurma).ToList();
             var anosSelected = lAnosEscolhidos.Select(x => x.IdAno).ToList();
             foreach (Gizmox.WebGUI.Forms.DataGridViewRow row in DGDisciplinas.Rows)
             {
@@ -270,13 +270,13 @@ namespace EstatisticaFaltas.Disciplinas
                 // A subject is ticked if it shares any class id with the chosen classes or any
                 // year id with the chosen years. For example, chosen classes {5} and years {2}
                 // tick a subject with IdsTurma {5, 8} or with IdsAno {2}.
-                var contem = disciplinas.Intersect(disciplina.IdsTurma).Any();
+                var contemTurmas = turmasSelected.Intersect(disciplina.IdsTurma).Any();
                 var contemAnos = anosSelected.Intersect(disciplina.IdsAno).Any();
-                row.Cells[ckbDisciplina.Index].Value = contem || contemAnos;
+                row.Cells[ckbDisciplina.Index].Value = contemTurmas || contemAnos;
                 var current = (bool)row.Cells[ckbDisciplina.Index].Value;
                 if (previous != current)
                 {
-                    if (!(bool)row.Cells[ckbDisciplina.Index].Value)
+                    if (!current)
                     {
                         lDisciplinasEscolhidos.RemoveAll(x => x.IdDisciplina == disciplina.IdDisciplina);
                     }
