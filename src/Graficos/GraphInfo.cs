@@ -15,10 +15,8 @@ namespace EstatisticaFaltas.Graficos
         {
             // Each series' values are summed and the largest sum is rounded up to a multiple of
             // four, e.g. 13 gives 16 and 12 stays 12. An empty Valores list makes Max throw.
-            var dbl = Valores.Max(x => x.DicValues.Sum(f => f.Value)) / 4;
-            var res = (dbl == System.Math.Truncate(dbl) ? (int)dbl : (int)System.Math.Ceiling(dbl)) * 4;
-
-            return res;
+            var quarto = Valores.Max(x => x.DicValues.Sum(f => f.Value)) / 4;
+            return (int)System.Math.Ceiling(quarto) * 4;
         }
 
         public class DataSource
