@@ -317,7 +317,7 @@ where anolectivo = @anoL and DataFalta between @st and @fn ";
         /// querying.
         /// </summary>
         public static GraphInfo GetDataSourceGrafico(
-            int anoL, // to filter
+            int anoL,
             bool anos,
             bool turmas,
             bool disciplinas,
@@ -325,8 +325,8 @@ where anolectivo = @anoL and DataFalta between @st and @fn ";
             bool professores,
             List<Info.TipoFalta> tiposFalta,
             bool ordenacaoDesc,
-            bool allData,
-            DateTime inicio, DateTime fim) // true para todos, false para os primeiros 5
+            bool allData, // true para todos, false para os primeiros 5
+            DateTime inicio, DateTime fim)
         {
             var resp = new GraphInfo();
             resp.Titulo = "Gráfico parametrizável";
@@ -402,7 +402,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             var dt = SQL.Q(BdItem.Common, sql, SQL.Parameter("anoL", anoL), SQL.Parameter("inicio", inicio.Date), SQL.Parameter("fim", fim.Date));
 
-            var ds = SQL.Q(BdItem.mSqlConnection,
+            var dAnos = SQL.Q(BdItem.mSqlConnection,
                             @"select PK_NomeAnoEscolar, NomeAbreviadoParaTurma  from d_nomeanoescolar"
                         , SQL.EmptyParam)
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
@@ -410,17 +410,17 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             Dictionary<int, string> dAlunos = new Dictionary<int, string>();
             if (alunos && dt.Rows.Count > 0)
             {
-                var dAlunos2 = SQL.Q(BdItem.mSqlConnection,
-                                    @"select pk_identaluno, Nome from i_identaluno where pk_identaluno in (" + string.Join(", ", dt.Distinct("FK_Aluno").Select(x => x.ToString())) + ")", SQL.EmptyParam);
-                dAlunos = dAlunos2.ToDictionary("pk_identaluno", "Nome");
+                dAlunos = SQL.Q(BdItem.mSqlConnection,
+                                    @"select pk_identaluno, Nome from i_identaluno where pk_identaluno in (" + string.Join(", ", dt.Distinct("FK_Aluno").Select(x => x.ToString())) + ")", SQL.EmptyParam)
+                    .ToDictionary("pk_identaluno", "Nome");
             }
 
             Dictionary<int, string> dDocentes = new Dictionary<int, string>();
             if (professores && dt.Rows.Count > 0)
             {
-                var dDocentes2 = SQL.Q(BdItem.mSqlConnection,
-                                      @"select pk_professor, Nome from d_professor where pk_professor in (" + string.Join(", ", dt.Distinct("fk_professor").Select(x => x.ToString())) + ")", SQL.EmptyParam);
-                dDocentes = dDocentes2.ToDictionary("pk_professor", "Nome");
+                dDocentes = SQL.Q(BdItem.mSqlConnection,
+                                      @"select pk_professor, Nome from d_professor where pk_professor in (" + string.Join(", ", dt.Distinct("fk_professor").Select(x => x.ToString())) + ")", SQL.EmptyParam)
+                    .ToDictionary("pk_professor", "Nome");
             }
             foreach (DataRow rowIn in dt.Rows)
             {
@@ -444,13 +444,13 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                     var fkAno = rowIn.Try("FK_Ano", 0);
                     // This dictionary does not map null names to an empty string, so a year with
                     // no short name yields a null label.
-                    seriesAno = ds[fkAno];
+                    seriesAno = dAnos[fkAno];
                 }
                 if (turmas)
                 {
                     var fkAno = rowIn.Try("FK_Ano", 0);
                     var turma = rowIn.Try("designacao");
-                    seriesAno = ds[fkAno] + " " + turma;
+                    seriesAno = dAnos[fkAno] + " " + turma;
                 }
 
                 var lSeries = new List<string>();
@@ -536,7 +536,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
         /// returns the rows unmerged and does no final sort or cut of its own.
         /// </summary>
         public static GraphInfo GetDataSourceGraficoProfissional(
-           int anoL, // to filter
+           int anoL,
            bool anos,
            bool turmas,
            bool disciplinas,
@@ -544,8 +544,8 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
            bool professores,
            List<Info.TipoFalta> tiposFalta,
            bool ordenacaoDesc,
-           bool allData,
-           DateTime inicio, DateTime fim) // true para todos, false para os primeiros 5
+           bool allData, // true para todos, false para os primeiros 5
+           DateTime inicio, DateTime fim)
         {
             var resp = new GraphInfo();
             resp.Titulo = "Gráfico parametrizável";
@@ -616,7 +616,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             // below.
             if (dt.Rows.Count == 0) return resp;
 
-            var ds = SQL.Q(BdItem.mSqlConnection,
+            var dAnos = SQL.Q(BdItem.mSqlConnection,
                             @"select PK_NomeAnoEscolar, NomeAbreviadoParaTurma  from d_nomeanoescolar"
                         , SQL.EmptyParam)
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
@@ -624,17 +624,17 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             Dictionary<int, string> dAlunos = new Dictionary<int, string>();
             if (alunos)
             {
-                var dAlunos2 = SQL.Q(BdItem.mSqlConnection,
-                                    @"select pk_identaluno, Nome from i_identaluno where pk_identaluno in (" + string.Join(", ", dt.Distinct("FK_Aluno").Select(x => x.ToString())) + ")", SQL.EmptyParam);
-                dAlunos = dAlunos2.ToDictionary("pk_identaluno", "Nome");
+                dAlunos = SQL.Q(BdItem.mSqlConnection,
+                                    @"select pk_identaluno, Nome from i_identaluno where pk_identaluno in (" + string.Join(", ", dt.Distinct("FK_Aluno").Select(x => x.ToString())) + ")", SQL.EmptyParam)
+                    .ToDictionary("pk_identaluno", "Nome");
             }
 
             Dictionary<int, string> dDocentes = new Dictionary<int, string>();
             if (professores)
             {
-                var dDocentes2 = SQL.Q(BdItem.mSqlConnection,
-                                      @"select pk_professor, Nome from d_professor where pk_professor in (" + string.Join(", ", dt.Distinct("fk_professor").Select(x => x.ToString())) + ")", SQL.EmptyParam);
-                dDocentes = dDocentes2.ToDictionary("pk_professor", "Nome");
+                dDocentes = SQL.Q(BdItem.mSqlConnection,
+                                      @"select pk_professor, Nome from d_professor where pk_professor in (" + string.Join(", ", dt.Distinct("fk_professor").Select(x => x.ToString())) + ")", SQL.EmptyParam)
+                    .ToDictionary("pk_professor", "Nome");
             }
 
 
@@ -654,13 +654,13 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
                 if (anos)
                 {
                     var fkAno = rowIn.Try("FK_Ano", 0);
-                    seriesAno = ds[fkAno];
+                    seriesAno = dAnos[fkAno];
                 }
                 if (turmas)
                 {
                     var fkAno = rowIn.Try("FK_Ano", 0);
                     var turma = rowIn.Try("designacao");
-                    seriesAno = ds[fkAno] + " " + turma;
+                    seriesAno = dAnos[fkAno] + " " + turma;
                 }
 
                 var lSeries = new List<string>();
@@ -737,7 +737,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             var dt = SQL.Q(BdItem.Common, sql, SQL.Parameter("anoL", anoL), SQL.Parameter("inicio", inicio.Date), SQL.Parameter("fim", fim.Date));
 
-            var ds = SQL.Q(BdItem.mSqlConnection,
+            var dAnos = SQL.Q(BdItem.mSqlConnection,
                             @"select PK_NomeAnoEscolar, NomeAbreviadoParaTurma  from d_nomeanoescolar"
                         , SQL.EmptyParam)
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
@@ -759,7 +759,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                 resp.Valores.Add(new GraphInfo.DataSource()
                 {
-                    SerieName = ds[fkAno],
+                    SerieName = dAnos[fkAno],
                     DicValues = lManySeries,
                     Total = total
                 });
@@ -852,7 +852,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
             var dt = SQL.Q(BdItem.TomixICCOR, sql, SQL.Parameter("anoL", anoL), SQL.Parameter("inicio", inicio.Date), SQL.Parameter("fim", fim.Date));
             if (dt.Rows.Count == 0) return resp;
 
-            var ds = SQL.Q(BdItem.mSqlConnection,
+            var dAnos = SQL.Q(BdItem.mSqlConnection,
                             @"select PK_NomeAnoEscolar, NomeAbreviadoParaTurma  from d_nomeanoescolar"
                         , SQL.EmptyParam)
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
@@ -874,7 +874,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                 resp.Valores.Add(new GraphInfo.DataSource()
                 {
-                    SerieName = ds[fkAno],
+                    SerieName = dAnos[fkAno],
                     DicValues = lManySeries,
                     Total = total
                 });
@@ -925,7 +925,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             var dt = SQL.Q(BdItem.Common, sql, SQL.Parameter("anoL", anoL), SQL.Parameter("inicio", inicio.Date), SQL.Parameter("fim", fim.Date));
 
-            var ds = SQL.Q(BdItem.mSqlConnection,
+            var dAnos = SQL.Q(BdItem.mSqlConnection,
                             @"select PK_NomeAnoEscolar, isnull(NomeAbreviadoParaTurma, '') NomeAbreviadoParaTurma from d_nomeanoescolar"
                         , SQL.EmptyParam)
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
@@ -947,7 +947,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                 resp.Valores.Add(new GraphInfo.DataSource()
                 {
-                    SerieName = ds[fkAno] + " " + nome,
+                    SerieName = dAnos[fkAno] + " " + nome,
                     DicValues = lManySeries,
                     Total = total
                 });
@@ -1040,7 +1040,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
             var dt = SQL.Q(BdItem.TomixICCOR, sql, SQL.Parameter("anoL", anoL), SQL.Parameter("inicio", inicio.Date), SQL.Parameter("fim", fim.Date));
 
-            var ds = SQL.Q(BdItem.mSqlConnection,
+            var dAnos = SQL.Q(BdItem.mSqlConnection,
                             @"select PK_NomeAnoEscolar, isnull(NomeAbreviadoParaTurma, '') NomeAbreviadoParaTurma from d_nomeanoescolar"
                         , SQL.EmptyParam)
                 .ToDictionary("PK_NomeAnoEscolar", "NomeAbreviadoParaTurma");
@@ -1062,7 +1062,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                 resp.Valores.Add(new GraphInfo.DataSource()
                 {
-                    SerieName = ds[fkAno] + " " + nome,
+                    SerieName = dAnos[fkAno] + " " + nome,
                     DicValues = lManySeries,
                     Total = total
                 });
@@ -1326,7 +1326,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                     resp.Valores.Add(new GraphInfo.DataSource()
                     {
-                        SerieName = dicNome[fkAluno].Replace("'", "'"),
+                        SerieName = dicNome[fkAluno],
                         DicValues = lManySeries,
                         Total = total
                     });
@@ -1446,7 +1446,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                 resp.Valores.Add(new GraphInfo.DataSource()
                 {
-                    SerieName = dicNome[fkAluno].Replace("'", "'"),
+                    SerieName = dicNome[fkAluno],
                     DicValues = lManySeries,
                     Total = total
                 });
@@ -1519,7 +1519,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                     resp.Valores.Add(new GraphInfo.DataSource()
                     {
-                        SerieName = dicNome[id].Replace("'", "'"),
+                        SerieName = dicNome[id],
                         DicValues = lManySeries,
                         Total = total
                     });
@@ -1635,7 +1635,7 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
 
                 resp.Valores.Add(new GraphInfo.DataSource()
                 {
-                    SerieName = dicNome[id].Replace("'", "'"),
+                    SerieName = dicNome[id],
                     DicValues = lManySeries,
                     Total = total
                 });
@@ -1653,18 +1653,18 @@ order by (" + string.Join(" + ", lColunas) + ") " + (ordenacaoDesc ? "desc" : "a
         /// </summary>
         public static List<List<T>> GetSplittedList<T>(IEnumerable<T> list, int count = 2000)
         {
-            var _list = new List<List<T>>();
+            var blocos = new List<List<T>>();
             var listItems = list.ToList();
 
             for (int c = 0; c <= listItems.Count() - 1; c += count)
             {
                 // The last chunk takes only what remains, so GetRange never reads past the end: at
                 // c = 4000 with 4500 items the limit is min(2000, 500) = 500.
-                var limit = new List<int> { count, listItems.Count - c }.Min();
-                _list.Add(listItems.GetRange(c, limit));
+                var limit = Math.Min(count, listItems.Count - c);
+                blocos.Add(listItems.GetRange(c, limit));
             }
 
-            return _list;
+            return blocos;
         }
 
     }
